@@ -468,8 +468,8 @@ namespace SolveTo {
         internal static Material debugMaterial = null;
         
         internal virtual bool IsTrackable(bool checkVideo = true) {
-            if (AdManager.inputTimeSpan >= Config.userInactivityCap || AdManager.AdContactCountHour >= (ulong)Config.adContactHourMax || 
-                AdManager.AdContactCountSession >= (ulong)Config.adContactSessionMax || !visible) {
+            if (AdManager.inputTimeSpan >= Config.userInactivityCap || AdManager.AdContactCountHour >= Config.adContactHourMax || 
+                AdManager.AdContactCountSession >= Config.adContactSessionMax || !visible) {
                 return false;
             } else if (adContent != null) {
                 return adContent.IsTrackable(this);

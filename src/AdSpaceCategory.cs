@@ -15,7 +15,10 @@ namespace SolveTo
         AD_CLICKS = 8,
         AD_ACTIONS = 16,
         AD_LEADS = 32,
-        AD_IMPRESSIONS = 64
+        AD_IMPRESSIONS = 64,
+        AD_NORMAL = 128,
+        DUMMY = 256,
+        EXT_COUNTRY_DENIED = 512
     }
 
     public static class AdSpaceCategoryExtensions

@@ -108,7 +108,7 @@ namespace SolveTo
 		/// An optional file path the downloaded content is written to.
 		/// </param>
 		internal static Download Create(string url, Method method, DownloadFinishedCallback downloadFinishedCallback,
-		                                NameValueCollection postParameterList, NameValueCollection additionalHeaders, string filepath)
+		                                NameValueCollection postParameterList = null, NameValueCollection additionalHeaders = null, string filepath = null)
 		{
 			return new Download()
 			{

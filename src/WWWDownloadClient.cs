@@ -6,6 +6,7 @@ using System.IO;
 using System.Net;
 
 using SolveTo.Http;
+using SolveTo.Utils;
 
 using UnityEngine;
 

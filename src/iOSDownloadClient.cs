@@ -70,7 +70,7 @@ namespace SolveTo {
 			protected set { }
 		}
 
-		public iOSDownloadClient (bool isAlternative) : base(isAlternative) {
+		public iOSDownloadClient (bool isAlternative) {
 			client = GATDownloadClientWrapper_CreateDownloadClient();
 		}
 		

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using LitJson;
 using SolveTo.Http;
-using SolveTo.Requests;
 using System.Reflection;
 
 

@@ -7,7 +7,6 @@ using System.Collections;
 using System.Security.Cryptography;
 using LitJson;
 using SolveTo.Http;
-using SolveTo.Requests;
 using System.Collections.Generic;
 using System.Globalization;
 

@@ -101,7 +101,7 @@ namespace SolveTo.Utils
             return userAgent;
         }
 		
-		public override IDownloadClient GetDownloadClient(bool alternative)
+		public override IDownloadClient GetDownloadClient()
 		{
             return new iOSDownloadClient(true);
         }

@@ -1,0 +1,8 @@
+// Stand-in for the Unity engine (UnityEngine.Shader).
+namespace UnityEngine
+{
+	/// <summary>A shader.</summary>
+	public class Shader : Object
+	{
+	}
+}
