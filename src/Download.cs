@@ -128,6 +128,7 @@ namespace SolveTo
 
 		internal void Update(float time)
 		{
+			currentTime = time;
 			if (client.IsDone)
 			{
 				if (client.HasError)
