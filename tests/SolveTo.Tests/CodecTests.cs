@@ -1,0 +1,125 @@
+using System.IO;
+using SolveTo.Codecs;
+using UnityEngine;
+using Xunit;
+
+namespace SolveTo.Tests
+{
+	/// <summary>The decoders on the ad network's creatives; (x, y) are from the file's top left.</summary>
+	public class CodecTests
+	{
+		private static readonly Color32 Red = new Color32(255, 0, 0, 255);
+		private static readonly Color32 Blue = new Color32(0, 0, 255, 255);
+		private static readonly Color32 Green = new Color32(0, 255, 0, 255);
+		private static readonly Color32 Yellow = new Color32(255, 255, 0, 255);
+
+		private static Color32 At(Texture2D tex, int height, int x, int y)
+		{
+			return tex.GetPixels32()[(height - 1 - y) * tex.width + x];
+		}
+
+		private static T Init<T>(string file) where T : IContentDecoder, new()
+		{
+			T decoder = new T();
+			Assert.True(decoder.Initialize(new MemoryStream(Game.Creative(file))));
+			return decoder;
+		}
+
+		[Fact]
+		public void AnimatedGifDecodesEachFrameWithItsDelayAndLoops()
+		{
+			GifDecoder gif = Init<GifDecoder>("animated_320x50.gif");
+			Assert.Equal((320, 50), (gif.Width, gif.Height));
+			Assert.True(gif.HasAnimation);
+			Texture2D tex = new Texture2D(512, 64);
+
+			Assert.Equal(200, gif.DecodeToTexture(tex));
+			Assert.Equal(Red, At(tex, 50, 100, 0));
+			Assert.Equal(Blue, At(tex, 50, 300, 49));
+
+			Assert.Equal(400, gif.DecodeToTexture(tex));
+			Assert.Equal(Green, At(tex, 50, 100, 0));
+			Assert.Equal(Yellow, At(tex, 50, 300, 49));
+
+			Assert.Equal(200, gif.DecodeToTexture(tex));
+			Assert.Equal(Red, At(tex, 50, 100, 0));
+			Assert.Equal(Blue, At(tex, 50, 300, 49));
+			Assert.Equal(Green, At(tex, 50, 10, 5));
+		}
+
+		[Fact]
+		public void InterlacedGifHasItsRowsInOrderAndEndsAfterItsLoop()
+		{
+			GifDecoder gif = Init<GifDecoder>("interlaced_32x16.gif");
+			Texture2D tex = new Texture2D(32, 16);
+
+			Assert.Equal(0, gif.DecodeToTexture(tex));
+			for (int y = 0; y < 16; y++)
+				Assert.Equal(new Color32((byte)(y * 17), (byte)(y * 17), (byte)(y * 17), 255), At(tex, 16, 5, y));
+			for (int calls = 1; gif.DecodeToTexture(tex) >= 0; calls++)
+				Assert.True(calls < 3);
+			Assert.Equal(-1, gif.DecodeToTexture(tex));
+		}
+
+		[Fact]
+		public void PngDecoderPlacesIndexedAndTruecolourPixelsBottomUp()
+		{
+			Texture2D tex = new Texture2D(512, 64);
+			Assert.Equal(-1, Init<PngDecoder>("indexed_320x50.png").DecodeToTexture(tex));
+			Assert.Equal(Yellow, At(tex, 50, 5, 5));
+			Assert.Equal(Red, At(tex, 50, 100, 0));
+			Assert.Equal(Blue, At(tex, 50, 300, 49));
+			Assert.Equal(0, At(tex, 50, 100, 25).a);
+			Assert.Equal(0, At(tex, 50, 300, 25).a);
+
+			tex = new Texture2D(512, 256);
+			Init<PngDecoder>("rgba_300x250.png").DecodeToTexture(tex);
+			Assert.Equal(Red, At(tex, 250, 250, 0));
+			Assert.Equal(Blue, At(tex, 250, 250, 249));
+			Assert.Equal(new Color32(0, 255, 0, 128), At(tex, 250, 150, 120));
+			Assert.Equal(0, At(tex, 250, 5, 5).a);
+		}
+
+		[Fact]
+		public void JpgDecoderCopiesThePhotoBottomUp()
+		{
+			JpgDecoder jpg = Init<JpgDecoder>("photo_300x250.jpg");
+			Assert.Equal((300, 250), (jpg.Width, jpg.Height));
+			Texture2D tex = new Texture2D(512, 256);
+
+			Assert.Equal(-1, jpg.DecodeToTexture(tex));
+			foreach ((int x, int y, Color32 expected) in new[] { (250, 10, Red), (150, 100, Red), (150, 240, Blue), (30, 30, Yellow) })
+			{
+				Color32 c = At(tex, 250, x, y);
+				Assert.True(System.Math.Abs(c.r - expected.r) + System.Math.Abs(c.g - expected.g) + System.Math.Abs(c.b - expected.b) < 60, x + "," + y + ": " + c);
+			}
+		}
+
+		[Fact]
+		public void FactoryPicksTheDecoderForTheContentType()
+		{
+			AdContent.AdContentType type;
+			Assert.IsType<JpgDecoder>(DecoderFactory.CreateDecoder("image/jpeg", out type));
+			Assert.Equal(AdContent.AdContentType.JPG, type);
+			Assert.IsType<PngDecoder>(DecoderFactory.CreateDecoder("image/png", out type));
+			Assert.Equal(AdContent.AdContentType.PNG, type);
+			Assert.IsType<GifDecoder>(DecoderFactory.CreateDecoder("image/gif", out type));
+			Assert.Equal(AdContent.AdContentType.GIF, type);
+			Assert.Null(DecoderFactory.CreateDecoder("audio/ogg", out type));
+			Assert.Equal(AdContent.AdContentType.OGG, type);
+			Assert.Null(DecoderFactory.CreateDecoder("application/octet-stream", out type));
+			Assert.Equal(AdContent.AdContentType.UNKOWN, type);
+		}
+
+		[Fact]
+		public void DecodersRejectBytesOfAnotherFormat()
+		{
+			byte[] ogg = Game.Creative("video_320x50.ogg");
+			Assert.False(new GifDecoder().Initialize(new MemoryStream(ogg)));
+			Assert.False(new JpgDecoder().Initialize(new MemoryStream(ogg)));
+			PngDecoder png = new PngDecoder();
+			Assert.False(png.Initialize(new MemoryStream(ogg)));
+			Assert.StartsWith("Error reading PNG: ", png.ErrorMessage);
+		}
+	}
+}
