@@ -39,6 +39,7 @@ namespace AdServer
 		private int logins;
 		private int pings;
 		private int contentRequests;
+		private int trackingRequests;
 		private int userMatchings;
 		private int deliveries;
 		private int impressions;
@@ -82,6 +83,14 @@ namespace AdServer
 		public int ContentRequests
 		{
 			get { return Volatile.Read(ref contentRequests); }
+		}
+
+		/// <summary>
+		/// Tracking requests received (one per POST).
+		/// </summary>
+		public int TrackingRequests
+		{
+			get { return Volatile.Read(ref trackingRequests); }
 		}
 
 		/// <summary>
@@ -386,6 +395,7 @@ namespace AdServer
 
 		private JsonObject Tracking(NameValueCollection form)
 		{
+			Interlocked.Increment(ref trackingRequests);
 			JsonArray items;
 			JsonObject refused = ReadItems(form, out items);
 			if (refused != null)
