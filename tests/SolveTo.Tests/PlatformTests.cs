@@ -30,7 +30,10 @@ namespace SolveTo.Tests
 			{
 				Game.Reset();
 				Application.platform = platform;
-				Game.AddAdManager().facebook = facebook;
+				AdManagerComponent adManager = Game.AddAdManager();
+				adManager.facebook = facebook;
+				// Awake alone picks the platform; off the device the iOS download client of a login cannot be made.
+				adManager.enabled = false;
 				AdSpaceGUIComponent adSpace = Game.AddAdSpace("Banner", 1);
 				adSpace.adSpaceIDMac = 2;
 				adSpace.adSpaceIDWeb = 3;
