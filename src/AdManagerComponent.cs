@@ -18,11 +18,29 @@ public class AdManagerComponent : MonoBehaviour
 
     void Awake()
     {
-        SolveTo.Utils.PlatformHelper.SetPlatformHelper(Application.platform == RuntimePlatform.IPhonePlayer ? new SolveTo.Utils.iOSHelper() : new SolveTo.Utils.PlatformHelper());
+        SolveTo.Utils.PlatformHelper platformHelper = Application.platform == RuntimePlatform.IPhonePlayer ? new SolveTo.Utils.iOSHelper()
+            : Application.isWebPlayer ? new SolveTo.Utils.WebPlayerHelper() : new SolveTo.Utils.PlatformHelper();
+        SolveTo.Utils.PlatformHelper.SetPlatformHelper(platformHelper);
         SolveTo.Utils.PlatformHelper.SetPlatform(Application.platform, facebook);
         SolveTo.AdManager.CreateInstance(debugScrollHold1, debugScrollHold2, debugScrollUp, debugScrollDown, toggleDebugView,
                                          verbose, debugging, debugViewInitPos, new SolveTo.AdManagerUnityProxy(), gameObject.name);
         SolveTo.AdManager.Awake();
+        if (Application.isWebPlayer)
+        {
+            platformHelper.InitWebHelper();
+            platformHelper.StartBrowserQueryInternal(gameObject.name);
+        }
+    }
+
+    // The page's answer to the browser query.
+    void SetPageAddress(string pageAddress)
+    {
+        ((SolveTo.Utils.WebPlayerHelper)SolveTo.Utils.PlatformHelper.GetPlatformHelper()).SetPageAddress(pageAddress);
+    }
+
+    void SetUserAgent(string userAgent)
+    {
+        ((SolveTo.Utils.WebPlayerHelper)SolveTo.Utils.PlatformHelper.GetPlatformHelper()).SetUserAgent(userAgent);
     }
 
     void Start()

@@ -70,6 +70,11 @@ namespace AdServer
 		}
 
 		/// <summary>
+		/// The form of the last login request received.
+		/// </summary>
+		public NameValueCollection LastLogin { get; private set; }
+
+		/// <summary>
 		/// Ping requests received.
 		/// </summary>
 		public int Pings
@@ -287,6 +292,7 @@ namespace AdServer
 
 		private JsonObject Login(NameValueCollection form, string root)
 		{
+			LastLogin = form;
 			Interlocked.Increment(ref logins);
 			Settings settings = Settings;
 			foreach (string field in LoginFields)

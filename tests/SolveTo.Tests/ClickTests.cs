@@ -8,9 +8,12 @@ namespace SolveTo.Tests
 	{
 		private static AdSpaceGUIComponent ShowClickAd()
 		{
-			Game.AddAdManager();
+			AdManagerComponent adManager = Game.AddAdManager();
 			AdSpaceGUIComponent adSpace = Game.AddAdSpace("Banner", 1010, 0.25f, 0.5f);
 			adSpace.adSpaceIDWeb = 1010;
+			FrameLoop.Frame(0.05f);
+			if (Application.isWebPlayer)
+				Game.AnswerBrowserQuery(adManager);
 			Assert.True(Game.RunUntil(() => Game.ShowsAd(adSpace)));
 			Game.Run(1);
 			return adSpace;

@@ -105,6 +105,13 @@ namespace SolveTo.Tests
 			return adManager;
 		}
 
+		/// <summary>Plays the page's answer to the browser query of a web player, sent to the ad manager's object.</summary>
+		internal static void AnswerBrowserQuery(AdManagerComponent adManager)
+		{
+			FrameLoop.Send(adManager.gameObject, "SetPageAddress", "http://games.example/play");
+			FrameLoop.Send(adManager.gameObject, "SetUserAgent", "MyBrowser/1.0");
+		}
+
 		/// <summary>A GUI ad space for the Windows player at a place on screen (0 to 1 from the bottom left).</summary>
 		internal static AdSpaceGUIComponent AddAdSpace(string name, int adSpaceId, float x = 0.1f, float y = 0.1f)
 		{

@@ -44,7 +44,8 @@ namespace SolveTo.Tests
 				Assert.Equal(expected, PlatformHelper.GetInternalPlatform());
 				Assert.Equal(adSpaceId, adSpace.AdSpaceID);
 				PlatformHelper helper = PlatformHelper.GetPlatformHelper();
-				Assert.Equal(platform == RuntimePlatform.IPhonePlayer ? typeof(iOSHelper) : typeof(PlatformHelper), helper.GetType());
+				Assert.Equal(platform == RuntimePlatform.IPhonePlayer ? typeof(iOSHelper)
+					: Application.isWebPlayer ? typeof(WebPlayerHelper) : typeof(PlatformHelper), helper.GetType());
 				if (helper is iOSHelper)
 				{
 					Assert.Equal("", helper.GetUserAgent());

@@ -10,34 +10,45 @@ namespace SolveTo.Tests
 	/// <summary>Job 12: the web player glue, against the stand-in's ExternalEval and Security.</summary>
 	public class WebPlayerTests : SdkTest
 	{
+		private readonly AdManagerComponent adManager;
+
 		public WebPlayerTests()
 		{
 			Application.platform = RuntimePlatform.WindowsWebPlayer;
-			Game.AddAdManager().gameObject.name = "Ads";
-			Assert.True(Game.RunUntil(() => AdManager.IsLogin()));
-			Application.evaluatedScripts.Clear();
+			Application.srcValue = "game.unity3d";
+			adManager = Game.AddAdManager();
+			adManager.gameObject.name = "Ads";
+			FrameLoop.Frame(0.05f);
+			Application.srcValue = "";
 		}
 
 		[Fact]
-		public void WebHelperAndBrowserQueryScriptsGoToThePage()
+		public void StartHandsThePageTheWebHelperAndLogsInWithThePagesAnswer()
 		{
-			Application.srcValue = "game.unity3d";
-			PlatformHelper.GetPlatformHelper().InitWebHelper();
-			PlatformHelper.GetPlatformHelper().StartBrowserQueryInternal("Ads");
-			Application.srcValue = "";
-
 			Assert.Equal(P.WebPlayer, PlatformHelper.GetInternalPlatform());
+			Assert.Equal(2, Application.evaluatedScripts.Count);
 			string init = Application.evaluatedScripts[0];
 			Assert.Contains("s.src = '" + Config.jsWebHelperUrl + "'", init);
 			Assert.Equal(2, Count(init, "new GAT_WebHelper('game.unity3d')"));
 			string query = Application.evaluatedScripts[1];
 			Assert.Equal(2, Count(query, "SendMessage('Ads', 'SetPageAddress', newURL)"));
 			Assert.Equal(2, Count(query, "SendMessage('Ads', 'SetUserAgent', userAgent)"));
+
+			int logins = Game.Network.Logins;
+			Game.Run(2);
+			Assert.Equal(AdManagerLoginState.LoginState.READY, AdManager.loginState.State);
+			Assert.Equal(logins, Game.Network.Logins);
+
+			Game.AnswerBrowserQuery(adManager);
+			Assert.True(Game.RunUntil(() => AdManager.IsLogin()));
+			Assert.Equal("http://games.example/play", Game.Network.LastLogin["hostUrl"]);
+			Assert.Equal("MyBrowser/1.0", Game.Network.LastLogin["ua"]);
 		}
 
 		[Fact]
 		public void InterstitialIsHandedToThePageOnlyInTheWebPlayer()
 		{
+			Application.evaluatedScripts.Clear();
 			AdSpace.Interstitial(1004);
 			Application.platform = RuntimePlatform.WindowsPlayer;
 			AdSpace.Interstitial(1004);
