@@ -618,7 +618,7 @@ namespace SolveTo
 						}
 						//execute download with temp file path as last parameter
 						Download.Create (url, Download.Method.GET, DownloadCallback, null, null, filepath).Start ();
-					}
+					} else State = AdContentState.ERROR;
 				}else{
 					Download.Create (url, Download.Method.GET, DownloadCallback, null, null, null).Start ();
 				}
@@ -664,6 +664,7 @@ namespace SolveTo
                     }else if(assetBundleCreateRequest.isDone){
                         AssetBundle assetBundle = assetBundleCreateRequest.assetBundle;
                         texture = (Texture)assetBundle.mainAsset;
+                        assetBundle.Unload(false);
                         State = AdContentState.HAS_CONTENT;
                         Content = null;
                     }

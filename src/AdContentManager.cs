@@ -40,11 +40,13 @@ namespace SolveTo
         }
         
 	    internal static uint GetInternalId() {
-	        // Scans upward from 1 and returns the lowest id not yet in internalIdsAssigned; 0
-	        // comes back only when every id below uint.MaxValue is taken.
+	        // Scans upward from 1 and assigns and returns the lowest id not yet in internalIdsAssigned;
+	        // 0 comes back only when every id below uint.MaxValue is taken.
 	        for (uint id = 1; id < uint.MaxValue; ++id) {
-                if(!internalIdsAssigned.Contains(id))  
+                if(!internalIdsAssigned.Contains(id)) {
+                    internalIdsAssigned.Add(id);
 	                return id;
+                }
 	        }
 	        return 0;
 	    }

@@ -491,7 +491,7 @@ namespace SolveTo
 
 			string[] lines = info.Split(new char[] { '\n' });
 
-			GUIStyle style = GUI.skin.GetStyle("Label");
+			GUIStyle style = new GUIStyle(GUI.skin.GetStyle("Label"));
 
 			int height = (int)style.lineHeight * lines.Length + 10;
 			style.contentOffset = new Vector2(20, 10);
@@ -1020,6 +1020,10 @@ namespace SolveTo
 				{
 					Logger.LogError(e.Message + "\nResponse: " + responsetext);
 				}
+			}
+			else
+			{
+				AdManager.UpdateSessionTimestamp(currentTime);
 			}
 			
 			State = AdManagerUpdateState.UpdateState.UPDATE;

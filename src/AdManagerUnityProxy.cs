@@ -106,6 +106,7 @@ namespace SolveTo
             HttpResponse response = download.Response;
             bool success = !download.HasError && response != null && response.ResponseCode == 200;
             LoginResponseData data = null;
+            AdManager.SetSessionId(null);
 			
 			if (success)
 			{
@@ -188,7 +189,7 @@ namespace SolveTo
         /// <param name="d">D.</param>
         protected void UserMatchingDownloadDone(Download d)
         {
-            Logger.Log("UserMatching done: " + d.Response.RequestUri.Host, AdManager.VerboseMode.VERBOSE_LEVEL_3);
+            Logger.Log("UserMatching done: " + (d.Response != null ? d.Response.RequestUri.Host : ""), AdManager.VerboseMode.VERBOSE_LEVEL_3);
             userMatchingDownloads--;
         }
     }

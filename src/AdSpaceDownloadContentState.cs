@@ -117,7 +117,7 @@ namespace SolveTo
 
         private void AdContentCallback(AdContent adContent)
         {
-            if (lastUrl != adContent.url)
+            if (adContent != null && lastUrl != adContent.url)
             {
                 return;
             }

@@ -329,7 +329,7 @@ namespace SolveTo
 		
 		internal bool CanUpdate(float currentTime)
 		{
-			return (currentTime - lastTime >= Config.trackingInterval);
+			return (currentTime - this.currentTime >= Config.trackingInterval);
 		}
 		
 		internal void OpenLandingPage()
@@ -342,7 +342,7 @@ namespace SolveTo
 				{
 					adSpace.adContent.AddExposure();
 						
-					url = url.Replace("#viewtime#", Math.Round(adSpace.adContent.GetCurrentViewTime(), 2).ToString());
+					url = url.Replace("#viewtime#", Math.Round(adSpace.adContent.GetCurrentViewTime(), 2).ToString(System.Globalization.CultureInfo.InvariantCulture));
 					url = url.Replace("#exposures#", adSpace.adContent.GetCurrentExposures().ToString());
 					adSpace.adContact = adSpace.GenerateAdContact(adSpace.adContent.GetCurrentExposures(), AdSpaceCategory.AD_CLICKS);
 						

@@ -55,13 +55,14 @@ namespace SolveTo
         {
             get
             {
-                // Not done until we have wrote the file to disk (in case there is one)
-                if (www != null && www.isDone && filepath != null && !fileWritten && !fileWriteInProgress)
+                // Not done until we have wrote the file to disk (in case there is one and no error)
+                bool error = www != null && !string.IsNullOrEmpty(www.error);
+                if (www != null && www.isDone && filepath != null && !fileWritten && !fileWriteInProgress && !error)
                 {
                     SaveToFile(www.bytes, filepath);
                 }
 
-                return www != null && www.isDone && (filepath == null || fileWritten);
+                return www != null && www.isDone && (filepath == null || fileWritten || error);
             }
 
             protected set
@@ -111,6 +112,9 @@ namespace SolveTo
             this.method = method;
             this.parameters = parameters;
             this.additionalHeaders = additionalHeaders;
+
+            if (www != null)
+                www.Dispose();
 
             if (method == Download.Method.GET)
             {
@@ -167,6 +171,8 @@ namespace SolveTo
 
         public override void Retry()
         {
+            response = null;
+            fileWritten = false;
             Start(url, method, parameters, additionalHeaders, filepath);
         }
 

@@ -11,7 +11,7 @@ namespace SolveTo.Geometry2D
 		Right = 2,
 		Bottom = 4,
 		Top = 8,
-		All = 14
+		All = 15
 	};
 
     /// <summary>

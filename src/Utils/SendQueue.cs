@@ -118,6 +118,12 @@ namespace SolveTo.Utils
 				}catch(Exception e){
 					//http response was not understood by the message
 					Logger.LogError(e.Message+"\nResponse: "+responseStr);
+					DownloadData data;
+					if(this.activeDownloads.TryGetValue(download, out data)){
+						this.activeDownloads.Remove(download);
+						if(data!=null && (receivedResponse==null || receivedResponse.rawData==null))
+							data.callback(null,data.requestId);
+					}
 				}
 			}else{
 				DownloadData data = this.activeDownloads[download];

@@ -202,7 +202,7 @@ namespace SolveTo.Utils
 				{
 				    var camelCasedWord = word.ToLower();
 				    char[] chars = camelCasedWord.ToCharArray ();
-					if(chars.Length > 0)
+					if(chars.Length > 0 && builder.Length > 0)
 		            	chars [0] = new string(chars [0],1).ToUpper()[0];
 					camelCasedWord = new string(chars);
 					
@@ -256,7 +256,7 @@ namespace SolveTo.Utils
 		public static byte[] HexStringToByteArray(String text){
 			byte[] bytes = new byte[text.Length / 2];
 			try {
-			    for (int i = 0; i < text.Length; i += 2)
+			    for (int i = 0; i + 1 < text.Length; i += 2)
 			        bytes[i /2] = byte.Parse(text[i].ToString()+text[i+1].ToString(), System.Globalization.NumberStyles.HexNumber);
 			    }
 				catch (FormatException)

@@ -249,7 +249,8 @@ namespace AdServer
 			}
 			if (post && path == "/v0.9/ping")
 			{
-				return Json(response, Ping(ReadForm(request)));
+				JsonObject ping = Ping(ReadForm(request));
+				return Settings.PingFails ? Send(response, 500, null, Empty) : Json(response, ping);
 			}
 			if (post && path == "/v0.9/content")
 			{

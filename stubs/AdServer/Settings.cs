@@ -19,6 +19,11 @@ namespace AdServer
 		public int TrackingErrorCode { get; set; }
 
 		/// <summary>
+		/// Whether pings are answered with HTTP 500.
+		/// </summary>
+		public bool PingFails { get; set; }
+
+		/// <summary>
 		/// How many user-matching URLs a login hands out.
 		/// </summary>
 		public int UserMatchingCount { get; set; }

@@ -6,6 +6,11 @@ namespace UnityEngine
 	{
 		public Object mainAsset { get { return null; } }
 
+		/// <summary>Frees the bundle; the stand-in holds nothing to free.</summary>
+		public void Unload(bool unloadAllLoadedObjects)
+		{
+		}
+
 		public static AssetBundleCreateRequest CreateFromMemory(byte[] binary)
 		{
 			return new AssetBundleCreateRequest(new AssetBundle());

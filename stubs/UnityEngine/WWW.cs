@@ -77,6 +77,11 @@ namespace UnityEngine
 			done = true;
 		}
 
+		/// <summary>Frees the request; the stand-in holds nothing native.</summary>
+		public void Dispose()
+		{
+		}
+
 		public bool isDone { get { return done; } }
 
 		/// <summary>Null, or what went wrong: the request failed or the answer has an error status.</summary>

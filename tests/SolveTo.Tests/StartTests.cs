@@ -1,3 +1,4 @@
+using System.IO;
 using System.Text;
 using SolveTo.Utils;
 using UnityEngine;
@@ -78,6 +79,23 @@ namespace SolveTo.Tests
 
 			Assert.True(Game.RunUntil(() => AdManager.IsLogin() && AdManager.GetSessionId() != session));
 			Assert.Equal(logins + 1, Game.Network.Logins);
+		}
+
+		[Fact]
+		public void FailedPingIsSentAgainOnlyAnIntervalLater()
+		{
+			Game.Network.Settings.Session.SessionPingInterval = 60;
+			Game.AddAdManager();
+			Assert.True(Game.RunUntil(() => AdManager.IsLogin()));
+			int pings = Game.Network.Pings + Config.maxSendingAttempts;
+			Game.Network.Settings.PingFails = true;
+
+			Assert.True(Game.RunUntil(() => Game.Network.Pings == pings && AdManager.updateState.State == AdManagerUpdateState.UpdateState.UPDATE));
+			Game.Run(30);
+			Assert.Equal(pings, Game.Network.Pings);
+
+			Game.Network.Settings.PingFails = false;
+			Assert.True(Game.RunUntil(() => Game.Network.Pings > pings));
 		}
 
 		[Fact]
@@ -186,6 +204,18 @@ namespace SolveTo.Tests
 			Assert.False(initDone);
 			Assert.Equal(AdContent.AdContentState.ERROR, Game.AdSpaceOf(adSpace).AdContent.State);
 			Assert.Equal(downloads + Config.maxSendingAttempts * Config.maxSendingAttempts, Game.Network.CreativeDownloads);
+		}
+
+		[Fact]
+		public void OggContentThatFailsToDownloadLeavesNoFile()
+		{
+			Game.Network.Settings.Campaigns.Find(c => c.AdSpaceId == 1005).File = "missing_320x50.ogg";
+			Game.AddAdManager();
+			AdSpaceGUIComponent video = Game.AddAdSpace("Video", 1005);
+			FrameLoop.Frame(0.05f);
+
+			Assert.True(Game.RunUntil(() => Game.AdSpaceOf(video).AdContent?.State == AdContent.AdContentState.ERROR));
+			Assert.False(File.Exists(Utility.GetTempPath() + "missing_320x50.ogg"));
 		}
 
 		[Fact]

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace SolveTo.Tests
 {
-	/// <summary>How the SDK handles the ad network's error codes and queues requests to resend.</summary>
+	/// <summary>How the SDK handles the ad network's error codes, queues requests to resend and hands out ids.</summary>
 	public class UtilsTests
 	{
 		[Fact]
@@ -37,6 +37,12 @@ namespace SolveTo.Tests
 			Assert.Equal((1, 0, 1), (attempts.Count(), attempts.Count(2), attempts.Count(3)));
 			attempts.Clear();
 			Assert.Equal(0, attempts.Count());
+		}
+
+		[Fact]
+		public void EachInternalIdIsHandedOutOnce()
+		{
+			Assert.NotEqual(AdContentManager.GetInternalId(), AdContentManager.GetInternalId());
 		}
 	}
 }
