@@ -223,14 +223,14 @@ namespace SolveTo.Codecs
 		private static byte[] ReadSubBlocks(Stream s)
 		{
 			byte[] data = new byte[0];
-			byte numBytes = (byte)s.ReadByte();
-			while (numBytes != 0)
+			int numBytes = s.ReadByte();
+			while (numBytes > 0)
 			{
 				byte[] tmp = new byte[numBytes + data.Length];
 				data.CopyTo(tmp, 0);
 				s.Read(tmp, data.Length, numBytes);
 				data = tmp;
-				numBytes = (byte)s.ReadByte();
+				numBytes = s.ReadByte();
 			}
 			return data;
 		}

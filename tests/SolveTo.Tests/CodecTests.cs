@@ -1,4 +1,5 @@
 using System.IO;
+using System.Threading.Tasks;
 using SolveTo.Codecs;
 using UnityEngine;
 using Xunit;
@@ -59,6 +60,27 @@ namespace SolveTo.Tests
 			for (int calls = 1; gif.DecodeToTexture(tex) >= 0; calls++)
 				Assert.True(calls < 3);
 			Assert.Equal(-1, gif.DecodeToTexture(tex));
+		}
+
+		/// <summary>Decodes on another thread and fails the test if that does not end within five seconds.</summary>
+		private static Task<int> Decode(GifDecoder gif, Texture2D tex)
+		{
+			Task<int> decode = Task.Run(() => gif.DecodeToTexture(tex));
+			Assert.True(decode.ContinueWith(t => { }).Wait(5000), "the decode hangs");
+			return decode;
+		}
+
+		private static GifDecoder Gif(byte[] file, int length)
+		{
+			GifDecoder gif = new GifDecoder();
+			Assert.True(gif.Initialize(new MemoryStream(file, 0, length)));
+			return gif;
+		}
+
+		[Fact]
+		public void GifTruncatedInsideImageDataFailsInsteadOfHanging()
+		{
+			Assert.True(Decode(Gif(Game.Creative("animated_320x50.gif"), 0x60), new Texture2D(512, 64)).IsFaulted);
 		}
 
 		[Fact]
