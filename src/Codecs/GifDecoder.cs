@@ -162,7 +162,7 @@ namespace SolveTo.Codecs
 			DisposalMethods method = disposalMethod;
 
 			// Skip through extensions until we hit an image descriptor
-			while (blockType != BlockTypes.ImageDescriptor && blockType != BlockTypes.ImageTerminator)
+			while (blockType == BlockTypes.Extension)
 			{
 				BlockTypes label = (BlockTypes)stream.ReadByte();
 
@@ -191,8 +191,8 @@ namespace SolveTo.Codecs
 				blockType = (BlockTypes)stream.ReadByte();
 			}
 
-			// End of animation
-			if (blockType == BlockTypes.ImageTerminator)
+			// End of animation, or the stream ended
+			if (blockType != BlockTypes.ImageDescriptor)
 				return 0;
 
 			// Decode image descriptor

@@ -84,6 +84,12 @@ namespace SolveTo.Tests
 		}
 
 		[Fact]
+		public void GifTruncatedAmidExtensionsEndsTheCallInsteadOfHanging()
+		{
+			Assert.Equal(0, Decode(Gif(Game.Creative("animated_320x50.gif"), 0x21), new Texture2D(512, 64)).Result);
+		}
+
+		[Fact]
 		public void PngDecoderPlacesIndexedAndTruecolourPixelsBottomUp()
 		{
 			Texture2D tex = new Texture2D(512, 64);
