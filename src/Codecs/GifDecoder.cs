@@ -402,6 +402,10 @@ namespace SolveTo.Codecs
 			{
 				tex.SetPixels32(previousImage);
 			}
+
+			// The image before the first frame, for a restore to previous after it
+			if (previousImage == null)
+				previousImage = tex.GetPixels32();
 		}
 
 		private void FinalizeTexture(Texture2D tex, DisposalMethods method)

@@ -90,6 +90,19 @@ namespace SolveTo.Tests
 		}
 
 		[Fact]
+		public void GifFirstFrameRestoringToPreviousLetsTheSecondFrameDraw()
+		{
+			byte[] file = Game.Creative("animated_320x50.gif");
+			file[0x1C] = 0x0D; // first frame's disposal: restore to previous
+			GifDecoder gif = Gif(file, file.Length);
+			Texture2D tex = new Texture2D(512, 64);
+			Assert.Equal(200, gif.DecodeToTexture(tex));
+			Assert.Equal(400, gif.DecodeToTexture(tex));
+			Assert.Equal(Green, At(tex, 50, 100, 0));
+			Assert.Equal(Yellow, At(tex, 50, 300, 49));
+		}
+
+		[Fact]
 		public void PngDecoderPlacesIndexedAndTruecolourPixelsBottomUp()
 		{
 			Texture2D tex = new Texture2D(512, 64);
