@@ -21,6 +21,7 @@ namespace SolveTo.Codecs
 		private Color32[] globalColorTable;
 		private DisposalMethods disposalMethod;
 		private Color32[] previousImage;
+		private ImageHeader? previousFrame;
 
 		private string errorMessage = "";
 
@@ -213,9 +214,10 @@ namespace SolveTo.Codecs
 			byte[] indexStream = ReadSubBlocks(stream);
 			byte[] indexData = LzwDecode(lzwMinimumCodeSize, imageHeader, indexStream);
 
-			PrepareTexture(tex, method, imageHeader, transparentIndex);
+			PrepareTexture(tex, method, previousFrame ?? imageHeader, transparentIndex);
 			UpdateTexture(tex, indexData, imageHeader, colorTable, transparentIndex);
 			FinalizeTexture(tex, disposalMethod);
+			previousFrame = imageHeader;
 
 			return duration;
 		}

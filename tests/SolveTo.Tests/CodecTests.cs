@@ -103,6 +103,20 @@ namespace SolveTo.Tests
 		}
 
 		[Fact]
+		public void GifClearsThePreviousFramesAreaToTheBackground()
+		{
+			byte[] file = Game.Creative("animated_320x50.gif");
+			file[0x1C] = 0x09; // first frame's disposal: clear to background
+			file[0x19A] = 25; // second frame: the top half only
+			GifDecoder gif = Gif(file, file.Length);
+			Texture2D tex = new Texture2D(512, 64);
+			gif.DecodeToTexture(tex);
+			gif.DecodeToTexture(tex);
+			Assert.Equal(Green, At(tex, 50, 100, 0));
+			Assert.Equal(Red, At(tex, 50, 300, 49));
+		}
+
+		[Fact]
 		public void PngDecoderPlacesIndexedAndTruecolourPixelsBottomUp()
 		{
 			Texture2D tex = new Texture2D(512, 64);
