@@ -84,18 +84,18 @@ namespace SolveTo.Codecs
 						int channels = buf.Length / Width;
 						if (channels == 1 || channels == 2)
 						{
-							c.r = (float)buf[j * channels] / ((1 << imgInfo.BitDepth) - 1);
-							c.g = (float)buf[j * channels] / ((1 << imgInfo.BitDepth) - 1);
-							c.b = (float)buf[j * channels] / ((1 << imgInfo.BitDepth) - 1);
+							c.r = (float)buf[j * channels] / 255;
+							c.g = (float)buf[j * channels] / 255;
+							c.b = (float)buf[j * channels] / 255;
 						}
 						else
 						{
-							c.r = (float)buf[j * channels] / ((1 << imgInfo.BitDepth) - 1);
-							c.g = (float)buf[j * channels + 1] / ((1 << imgInfo.BitDepth) - 1);
-							c.b = (float)buf[j * channels + 2] / ((1 << imgInfo.BitDepth) - 1);
+							c.r = (float)buf[j * channels] / 255;
+							c.g = (float)buf[j * channels + 1] / 255;
+							c.b = (float)buf[j * channels + 2] / 255;
 						}
 						if (channels == 2 || channels == 4)
-							c.a = (float)buf[j * channels + channels - 1] / ((1 << imgInfo.BitDepth) - 1);
+							c.a = (float)buf[j * channels + channels - 1] / 255;
 						else
 							c.a = 1.0f;
 					}

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Threading.Tasks;
+using Hjg.Pngcs;
 using SolveTo.Codecs;
 using UnityEngine;
 using Xunit;
@@ -133,6 +134,27 @@ namespace SolveTo.Tests
 			Assert.Equal(Blue, At(tex, 250, 250, 249));
 			Assert.Equal(new Color32(0, 255, 0, 128), At(tex, 250, 150, 120));
 			Assert.Equal(0, At(tex, 250, 5, 5).a);
+		}
+
+		[Fact]
+		public void PngPaletteOfTwoBitIndicesKeepsItsColours()
+		{
+			MemoryStream file = new MemoryStream();
+			PngWriter writer = new PngWriter(file, new ImageInfo(2, 1, 2, false, false, true));
+			Hjg.Pngcs.Chunks.PngChunkPLTE palette = writer.GetMetadata().CreatePLTEChunk();
+			palette.SetNentries(3);
+			palette.SetEntry(1, 0, 128, 255);
+			palette.SetEntry(2, 64, 32, 16);
+			writer.SetUseUnPackedMode(true);
+			writer.WriteRowInt(new[] { 1, 2 }, 0);
+			writer.End();
+
+			PngDecoder png = new PngDecoder();
+			Assert.True(png.Initialize(new MemoryStream(file.ToArray())));
+			Texture2D tex = new Texture2D(2, 1);
+			png.DecodeToTexture(tex);
+			Assert.Equal(new Color32(0, 128, 255, 255), At(tex, 1, 0, 0));
+			Assert.Equal(new Color32(64, 32, 16, 255), At(tex, 1, 1, 0));
 		}
 
 		[Fact]
