@@ -147,7 +147,7 @@ namespace SolveTo.Codecs
 			// If we reached the logical end of the stream, start a new loop (or signal end of animation)
 			if (blockType == BlockTypes.ImageTerminator || stream.Position == stream.Length)
 			{
-				if (loops < 0 || loops > 0 && currentLoop > loops)
+				if (loops < 0 || loops > 0 && currentLoop >= loops)
 				{
 					eof = true;
 					return -1;

@@ -58,8 +58,7 @@ namespace SolveTo.Tests
 			Assert.Equal(0, gif.DecodeToTexture(tex));
 			for (int y = 0; y < 16; y++)
 				Assert.Equal(new Color32((byte)(y * 17), (byte)(y * 17), (byte)(y * 17), 255), At(tex, 16, 5, y));
-			for (int calls = 1; gif.DecodeToTexture(tex) >= 0; calls++)
-				Assert.True(calls < 3);
+			Assert.Equal(-1, gif.DecodeToTexture(tex));
 			Assert.Equal(-1, gif.DecodeToTexture(tex));
 		}
 
