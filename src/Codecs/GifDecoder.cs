@@ -105,7 +105,8 @@ namespace SolveTo.Codecs
 					if (label == BlockTypes.ApplicationExtension)
 					{
 						ApplicationExtension extension = new ApplicationExtension(stream);
-						loops = extension.numIterations;
+						if (extension.identifier == "NETSCAPE")
+							loops = extension.numIterations;
 					}
 					else if (label == BlockTypes.CommentExtension)
 					{
@@ -182,7 +183,8 @@ namespace SolveTo.Codecs
 				else if (label == BlockTypes.ApplicationExtension)
 				{
 					ApplicationExtension extension = new ApplicationExtension(stream);
-					loops = extension.numIterations;
+					if (extension.identifier == "NETSCAPE")
+						loops = extension.numIterations;
 				}
 				else if (label == BlockTypes.CommentExtension)
 				{

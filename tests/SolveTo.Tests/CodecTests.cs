@@ -1,4 +1,6 @@
 using System.IO;
+using System.Linq;
+using System.Text;
 using System.Threading.Tasks;
 using Hjg.Pngcs;
 using SolveTo.Codecs;
@@ -114,6 +116,18 @@ namespace SolveTo.Tests
 			gif.DecodeToTexture(tex);
 			Assert.Equal(Green, At(tex, 50, 100, 0));
 			Assert.Equal(Red, At(tex, 50, 300, 49));
+		}
+
+		[Fact]
+		public void GifWithAnotherApplicationExtensionStillEndsAfterItsLoop()
+		{
+			byte[] file = Game.Creative("interlaced_32x16.gif");
+			byte[] xmp = Encoding.Latin1.GetBytes("!\u00FF\u000BXMP DataXMP\u0001\0\0"); // before and after the control extension
+			byte[] withXmp = file.Take(0x3D).Concat(xmp).Concat(file.Skip(0x3D).Take(8)).Concat(xmp).Concat(file.Skip(0x45)).ToArray();
+			GifDecoder gif = Gif(withXmp, withXmp.Length);
+			Texture2D tex = new Texture2D(32, 16);
+			Assert.Equal(0, gif.DecodeToTexture(tex));
+			Assert.Equal(-1, gif.DecodeToTexture(tex));
 		}
 
 		[Fact]
