@@ -479,7 +479,7 @@ namespace SolveTo.Codecs
 
 			public byte BitsPerPixel()
 			{
-				return (byte)((bitField & 0x70) + 1);
+				return (byte)(((bitField & 0x70) >> 4) + 1);
 			}
 
 			public int GlobalColorTableSize()
