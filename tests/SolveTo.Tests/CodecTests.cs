@@ -86,9 +86,9 @@ namespace SolveTo.Tests
 		}
 
 		[Fact]
-		public void GifTruncatedAmidExtensionsEndsTheCallInsteadOfHanging()
+		public async Task GifTruncatedAmidExtensionsEndsTheCallInsteadOfHanging()
 		{
-			Assert.Equal(0, Decode(Gif(Game.Creative("animated_320x50.gif"), 0x21), new Texture2D(512, 64)).Result);
+			Assert.Equal(0, await Decode(Gif(Game.Creative("animated_320x50.gif"), 0x21), new Texture2D(512, 64)));
 		}
 
 		[Fact]
