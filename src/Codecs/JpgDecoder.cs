@@ -48,7 +48,10 @@ namespace SolveTo.Codecs
 				var data = new byte[s.Length];
 				s.Read(data, 0, (int)s.Length);
 
-                return tex.LoadImage(data);
+				if (tex.LoadImage(data))
+					return true;
+				errorMessage = "Error reading JPG: the engine cannot load it";
+				return false;
 			}
 			catch (Exception e)
 			{
