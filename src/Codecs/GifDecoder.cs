@@ -81,7 +81,10 @@ namespace SolveTo.Codecs
 					(header.version != "87a" && 
 					 header.version != "89a" &&
 					 header.version != "89b"))
+				{
+					errorMessage = "Error reading GIF: not a GIF file";
 					return false;
+				}
 
 				// Decode logical screen descriptor
 				screen = new LogicalScreenDescriptor(stream);
