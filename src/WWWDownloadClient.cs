@@ -56,7 +56,7 @@ namespace SolveTo
             get
             {
                 // Not done until we have wrote the file to disk (in case there is one and no error)
-                bool error = www != null && !string.IsNullOrEmpty(www.error);
+                bool error = HasError;
                 if (www != null && www.isDone && filepath != null && !fileWritten && !fileWriteInProgress && !error)
                 {
                     SaveToFile(www.bytes, filepath);
