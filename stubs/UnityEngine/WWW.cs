@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace UnityEngine
@@ -14,6 +15,8 @@ namespace UnityEngine
 	public class WWW
 	{
 		private static readonly Lazy<HttpClient> client = new Lazy<HttpClient>(() => new HttpClient());
+
+		private static int inFlight;
 
 		private volatile bool done;
 
@@ -43,6 +46,7 @@ namespace UnityEngine
 						request.Headers.TryAddWithoutValidation(header.Key, header.Value);
 				}
 			}
+			Interlocked.Increment(ref inFlight);
 			Task.Run(() => Send(request));
 		}
 
@@ -75,7 +79,11 @@ namespace UnityEngine
 				bytes = new byte[0];
 			}
 			done = true;
+			Interlocked.Decrement(ref inFlight);
 		}
+
+		/// <summary>Host side, not engine API: the number of requests whose answer is not in yet.</summary>
+		public static int InFlight { get { return Volatile.Read(ref inFlight); } }
 
 		/// <summary>Frees the request; the stand-in holds nothing native.</summary>
 		public void Dispose()

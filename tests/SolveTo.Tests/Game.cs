@@ -136,8 +136,8 @@ namespace SolveTo.Tests
 		}
 
 		/// <summary>
-		/// Runs frames of 0.05 s until the condition holds; false after 30 s of real time. The
-		/// simulated time runs ahead of the real one while the network answers.
+		/// Runs frames of 0.05 s until the condition holds; false after 30 s of real time. Each
+		/// frame waits for the network's answers, so a request is answered before the next frame.
 		/// </summary>
 		internal static bool RunUntil(Func<bool> condition)
 		{
@@ -147,19 +147,25 @@ namespace SolveTo.Tests
 				FrameLoop.Frame(0.05f);
 				if (condition())
 					return true;
-				Thread.Sleep(1);
+				AwaitAnswers();
 			}
 			return false;
 		}
 
-		/// <summary>Runs frames of 0.05 s for the simulated seconds given.</summary>
+		/// <summary>Runs frames of 0.05 s for the simulated seconds given, each waiting for the network's answers.</summary>
 		internal static void Run(float seconds)
 		{
 			for (float end = Time.time + seconds; Time.time < end; )
 			{
 				FrameLoop.Frame(0.05f);
-				Thread.Sleep(1);
+				AwaitAnswers();
 			}
+		}
+
+		/// <summary>Waits, 10 s of real time at most, until every request made so far is answered.</summary>
+		private static void AwaitAnswers()
+		{
+			SpinWait.SpinUntil(() => WWW.InFlight == 0, TimeSpan.FromSeconds(10));
 		}
 	}
 }
