@@ -108,7 +108,7 @@ namespace SolveTo
                     State = SolveTo.AdSpaceDownloadContentState.DownloadState.DOWNLOAD_STARTED;
 
                     if (currentlyNoContent)
-                        lastUrl = AdContentManager.RequestDummyAdContent(4, adContentResponse.bannerId, (AdFormat)adContentResponse.adFormatId, (int)dimensions.x, (int)dimensions.y, textureFormat, new RequestCallback(adSpace, new RequestDelegate(AdContentCallback)));
+                        lastUrl = AdContentManager.RequestDummyAdContent((int)AdSpaceCategory.AD_VISIBILITY, adContentResponse.bannerId, (AdFormat)adContentResponse.adFormatId, (int)dimensions.x, (int)dimensions.y, textureFormat, new RequestCallback(adSpace, new RequestDelegate(AdContentCallback)));
                     else
                         AdContentManager.RequestAdContent(url, adContentResponse.bannerId, (AdSpaceCategory)adContentResponse.category, (AdFormat)adContentResponse.adFormatId, (int)dimensions.x, (int)dimensions.y, textureFormat, new RequestCallback(adSpace, new RequestDelegate(AdContentCallback)), adContentResponse.cacheable);
                 }

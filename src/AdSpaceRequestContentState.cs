@@ -149,8 +149,8 @@ namespace SolveTo
                     {
                         Utils.Logger.LogWarning("AdContentUrlRequestCallback (" + name + "): " + (adContentResponse.errorMessage + " (errorcode " + adContentResponse.errorCode + ")"));
 
-                        if (adContentResponse.errorCode == 9
-                            || adContentResponse.errorCode == 29)
+                        if ((Utils.ErrorHandler.ErrorCodes)adContentResponse.errorCode == Utils.ErrorHandler.ErrorCodes.REQUEST_CURRENTLY_NO_CONTENT
+                            || (Utils.ErrorHandler.ErrorCodes)adContentResponse.errorCode == Utils.ErrorHandler.ErrorCodes.BRANDING_ADSPACE_NOT_ALLOWED)
                         {
                             adSpace.ForceTracking = Config.trackNoneContacts;
                             adCouldBeReceived = false;

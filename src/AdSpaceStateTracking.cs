@@ -171,7 +171,7 @@ namespace SolveTo
 				}
 				else if (Utils.ErrorHandler.HandleByNewContent(response.errorCode))
 				{
-					if (response.errorCode == 19)
+					if ((Utils.ErrorHandler.ErrorCodes)response.errorCode == Utils.ErrorHandler.ErrorCodes.TRACK_CAMPAIGN_LIMITS_REACHED)
 					{
 						adSpace.Restart(null);
 					}
@@ -288,7 +288,7 @@ namespace SolveTo
 				
 				if (!handleError_force)
 				{
-					if (response_adContact != null && (response_adContact.data.adContactBits & 4) != 0 && (adSpace.impressionUrl != null))
+					if (response_adContact != null && (response_adContact.data.adContactBits & (int)AdSpaceCategory.AD_VISIBILITY) != 0 && (adSpace.impressionUrl != null))
 					{
 						DownloadManager.GetDownloadClient().Start(adSpace.impressionUrl, Download.Method.GET, null, null, null);
 					}
