@@ -676,10 +676,10 @@ namespace SolveTo
 					             AdContentFileStatus.DONE : 
 					             AdContentFileStatus.ERROR;
 
-					if(fileStatus == AdContent.AdContentFileStatus.DONE){
-						state = AdContent.AdContentState.HAS_CONTENT;
+					if(fileStatus == AdContentFileStatus.DONE){
+						state = AdContentState.HAS_CONTENT;
 					}else{
-						state = AdContent.AdContentState.ERROR;
+						state = AdContentState.ERROR;
 					}
 
 					//no need to keep the .ogg file content in memory

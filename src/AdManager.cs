@@ -1026,7 +1026,7 @@ namespace SolveTo
 				AdManager.UpdateSessionTimestamp(currentTime);
 			}
 			
-			State = AdManagerUpdateState.UpdateState.UPDATE;
+			State = UpdateState.UPDATE;
 		}
 
 		#endregion

@@ -16,7 +16,7 @@ namespace SolveTo
             RESTART,
         }
 
-        private DownloadState state = SolveTo.AdSpaceDownloadContentState.DownloadState.READY;
+        private DownloadState state = DownloadState.READY;
         private float currentTime = 0;
         private float lastTime = 0;
         private AdSpace adSpace = null;
@@ -24,7 +24,7 @@ namespace SolveTo
         internal bool currentlyNoContent = false;
         private AdContentResponse adContentResponse = null;
 
-        internal SolveTo.AdSpaceDownloadContentState.DownloadState State
+        internal DownloadState State
         {
             get { return state; }
             set { state = value; }
@@ -61,15 +61,15 @@ namespace SolveTo
 
             switch (State)
             {
-                case SolveTo.AdSpaceDownloadContentState.DownloadState.READY:
+                case DownloadState.READY:
                     DownloadContent();
                     break;
-                case SolveTo.AdSpaceDownloadContentState.DownloadState.DOWNLOAD_FINISHED:
+                case DownloadState.DOWNLOAD_FINISHED:
 
                     ProcessDownload(adSpace.AdContent);
                     break;
-                case SolveTo.AdSpaceDownloadContentState.DownloadState.DOWNLOAD_PROCESSED:
-                    State = SolveTo.AdSpaceDownloadContentState.DownloadState.SUCCESS;
+                case DownloadState.DOWNLOAD_PROCESSED:
+                    State = DownloadState.SUCCESS;
                     break;
                 default:
                     break;
@@ -90,13 +90,13 @@ namespace SolveTo
 
         internal override void OnLeave(State nextState)
         {
-            State = SolveTo.AdSpaceDownloadContentState.DownloadState.READY;
+            State = DownloadState.READY;
             active = false;
         }
 
         private void DownloadContent()
         {
-            if (State == SolveTo.AdSpaceDownloadContentState.DownloadState.READY)
+            if (State == DownloadState.READY)
             {
                 Vector2 dimensions = new Vector2(adContentResponse.width, adContentResponse.height);
                 string url = adSpace.DownloadUrl;
@@ -105,7 +105,7 @@ namespace SolveTo
                 lastUrl = url;
                 if (AdManager.IsLogin())
                 {
-                    State = SolveTo.AdSpaceDownloadContentState.DownloadState.DOWNLOAD_STARTED;
+                    State = DownloadState.DOWNLOAD_STARTED;
 
                     if (currentlyNoContent)
                         lastUrl = AdContentManager.RequestDummyAdContent((int)AdSpaceCategory.AD_VISIBILITY, adContentResponse.bannerId, (AdFormat)adContentResponse.adFormatId, (int)dimensions.x, (int)dimensions.y, textureFormat, new RequestCallback(adSpace, new RequestDelegate(AdContentCallback)));
@@ -131,12 +131,12 @@ namespace SolveTo
                 {
                     Utils.Logger.Log("DownloadState.DOWNLOAD_FINISHED:", AdManager.VerboseMode.VERBOSE_LEVEL_3);
                     adSpace.CallInitDoneCallback(true);
-                    State = SolveTo.AdSpaceDownloadContentState.DownloadState.DOWNLOAD_FINISHED;
+                    State = DownloadState.DOWNLOAD_FINISHED;
                 }
                 else
                 {
                     adSpace.CallInitDoneCallback(false);
-                    State = SolveTo.AdSpaceDownloadContentState.DownloadState.ERROR;
+                    State = DownloadState.ERROR;
                 }
             }
         }
@@ -181,7 +181,7 @@ namespace SolveTo
                 }
 
                 Utils.Logger.Log("DownloadState.DOWNLOAD_PROCESSED:", AdManager.VerboseMode.VERBOSE_LEVEL_3);
-                State = SolveTo.AdSpaceDownloadContentState.DownloadState.DOWNLOAD_PROCESSED;
+                State = DownloadState.DOWNLOAD_PROCESSED;
             }
         }
     }

@@ -13,7 +13,7 @@ namespace SolveTo
             RESTART,
         }
 
-        private RequestState state = SolveTo.AdSpaceRequestContentState.RequestState.READY;
+        private RequestState state = RequestState.READY;
         private float currentTime = 0;
         private float lastTime = 0;
         private ulong lastRequestId = 0;
@@ -24,7 +24,7 @@ namespace SolveTo
 
         internal AdContentResponse adContentResponse;
 
-        internal SolveTo.AdSpaceRequestContentState.RequestState State
+        internal RequestState State
         {
             get { return state; }
             set { state = value; }
@@ -65,7 +65,7 @@ namespace SolveTo
             LastTime = CurrentTime;
             CurrentTime = time;
 
-            if (State == SolveTo.AdSpaceRequestContentState.RequestState.READY)
+            if (State == RequestState.READY)
             {
                 RequestContent();
             }
@@ -85,20 +85,20 @@ namespace SolveTo
             if (nextState != null && nextState.GetType() == typeof(AdSpaceDownloadContentState))
             {
                 AdSpaceDownloadContentState adSpaceDownloadContentState = (AdSpaceDownloadContentState)nextState;
-                adSpaceDownloadContentState.currentlyNoContent = State == SolveTo.AdSpaceRequestContentState.RequestState.NO_CONTENT;
+                adSpaceDownloadContentState.currentlyNoContent = State == RequestState.NO_CONTENT;
             }
 
-            State = SolveTo.AdSpaceRequestContentState.RequestState.READY;
+            State = RequestState.READY;
             active = false;
         }
 
         private void RequestContent()
         {
-            if (State == SolveTo.AdSpaceRequestContentState.RequestState.READY)
+            if (State == RequestState.READY)
             {
                 if (AdManager.IsLogin())
                 {
-                    State = SolveTo.AdSpaceRequestContentState.RequestState.REQUEST_STARTED;
+                    State = RequestState.REQUEST_STARTED;
                     SolveTo.Utils.Logger.Log(name + " request AdContent URL", AdManager.VerboseMode.VERBOSE_LEVEL_3);
                     SendAdContentRequest(adContentRequest, 1);
                 }
@@ -134,7 +134,7 @@ namespace SolveTo
             }
             bool adCouldBeReceived = true;
 
-            State = SolveTo.AdSpaceRequestContentState.RequestState.ERROR;
+            State = RequestState.ERROR;
             Utils.SendingAttempt.SendingData sendingData = sendingAttemptsAdContent.DequeueRequest(requestId);
             bool trackOnError = false;
 
@@ -154,7 +154,7 @@ namespace SolveTo
                         {
                             adSpace.ForceTracking = Config.trackNoneContacts;
                             adCouldBeReceived = false;
-                            State = SolveTo.AdSpaceRequestContentState.RequestState.NO_CONTENT;
+                            State = RequestState.NO_CONTENT;
                         }
                         else if (Utils.ErrorHandler.HandleByNewSession(adContentResponse.errorCode))
                         {
@@ -167,7 +167,7 @@ namespace SolveTo
                     }
                     else
                     {
-                        State = SolveTo.AdSpaceRequestContentState.RequestState.SUCCESS;
+                        State = RequestState.SUCCESS;
                         adCouldBeReceived = false;
                         adSpace.DownloadUrl = adContentResponse.bannerUrl;
                         adSpace.LandingPageUrl = adContentResponse.clickUrl;
@@ -201,7 +201,7 @@ namespace SolveTo
             {
                 if (trackOnError)
                 {
-                    State = SolveTo.AdSpaceRequestContentState.RequestState.REQUEST_STARTED;
+                    State = RequestState.REQUEST_STARTED;
                     AdContentRequest adContentPost = (AdContentRequest)sendingData.sendData;
                     SendAdContentRequest(adContentPost, sendingData.attempt + 1);
                 }

@@ -30,14 +30,14 @@ namespace SolveTo
 			RESTART,
 		}
 		
-		private TrackingState state = SolveTo.AdSpaceTrackingState.TrackingState.READY;
+		private TrackingState state = TrackingState.READY;
 		private float currentTime = 0;
 		private float lastTime = 0;
 		private AdSpace adSpace = null;
 		
 		internal Utils.SendingAttempt sendingAttemptsAdContact = new Utils.SendingAttempt();		
 		
-		internal SolveTo.AdSpaceTrackingState.TrackingState State
+		internal TrackingState State
 		{
 			get { return state; }
 			set { state = value; } 
@@ -70,11 +70,11 @@ namespace SolveTo
 		{		
 			switch (State) 
 			{
-				case SolveTo.AdSpaceTrackingState.TrackingState.READY:
-					State = SolveTo.AdSpaceTrackingState.TrackingState.UPDATE;
+				case TrackingState.READY:
+					State = TrackingState.UPDATE;
 					break;
 				
-				case SolveTo.AdSpaceTrackingState.TrackingState.UPDATE:
+				case TrackingState.UPDATE:
 					if (CanUpdate(time))
 					{
 						LastTime = CurrentTime;
@@ -116,7 +116,7 @@ namespace SolveTo
 		{
 			adSpace.StopTracking(CurrentTime, true);
 			adSpace.StopCoolOff();
-			State = SolveTo.AdSpaceTrackingState.TrackingState.READY;
+			State = TrackingState.READY;
 			active = false;
 		}
 		
