@@ -790,7 +790,7 @@ namespace SolveTo
             if(frameDelay < 0) newTexture.Compress(compressTexture);
 			texture = newTexture;
 
-			textureScale = new Vector2((float)width/(float)newWidth, (float)height/(float)newHeight);
+			textureScale = new Vector2((float)width/newWidth, (float)height/newHeight);
 
 			State = AdContentState.HAS_CONTENT;
 			return State == AdContentState.HAS_CONTENT;

@@ -88,8 +88,8 @@ namespace SolveTo
                 if (HasAdContent())
                 {
 
-                    texCoords.width = (float)contentSize.x / texture.width;
-                    texCoords.height = (float)contentSize.y / texture.height;
+                    texCoords.width = contentSize.x / texture.width;
+                    texCoords.height = contentSize.y / texture.height;
                     GUI.DrawTextureWithTexCoords(rect, texture, texCoords);
                 }
                 else if (null != defaultTexture)
@@ -148,8 +148,7 @@ namespace SolveTo
 
                 SolveTo.Geometry2D.Rect r2d = new SolveTo.Geometry2D.Rect(new Vector2(r.xMin, r.yMin), new Vector2(r.xMax, r.yMax));
                 Polygon scr = new Polygon(vertices);
-                Polygon ret = scr.Clip(r2d);
-                return ret;
+                return scr.Clip(r2d);
             }
             else
                 return null;

@@ -325,7 +325,7 @@ namespace SolveTo.Codecs
 			ushort code = 0;
 			for (int j = 0; j < codeSize; ++j)
 			{
-				if ((data [bytePos] & (byte)(1 << bitPos)) != 0)
+				if ((data [bytePos] & (1 << bitPos)) != 0)
 					code |= (ushort)(1 << j);
 
 				bitPos = (bitPos + 1) % 8;

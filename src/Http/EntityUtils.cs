@@ -37,8 +37,7 @@ namespace SolveTo.Http
             {
                 // A non-numeric Content-Length makes int.Parse throw, while an absent header gives
                 // 0, the same as an explicit zero.
-                int iTemp = int.Parse(headers[EntityUtils.CONTENT_LEN].ToString());
-                return iTemp;
+                return int.Parse(headers[EntityUtils.CONTENT_LEN].ToString());
             }
             return 0;
         }
@@ -59,8 +58,7 @@ namespace SolveTo.Http
             {
                 // HexNumber takes bare hex digits, so "1A" gives 26. A "0x" prefix, other
                 // characters, or more than eight digits end in the catch and give 0.
-                int iTemp = int.Parse(hexValue, System.Globalization.NumberStyles.HexNumber);
-                return iTemp;
+                return int.Parse(hexValue, System.Globalization.NumberStyles.HexNumber);
             }
             catch
             {

@@ -64,13 +64,11 @@ namespace SolveTo.Http
 						// An absolute Location is returned as is. A relative one makes this
 						// constructor throw and is then resolved against m_requestUri, so
 						// RequestUri must be set before a relative redirect is read.
-						Uri e = new Uri(Headers["Location"]);
-						return e.AbsoluteUri;
+						return new Uri(Headers["Location"]).AbsoluteUri;
 					}
 					catch 
 					{
-						Uri e = new Uri(m_requestUri, Headers["Location"]);
-						return e.AbsoluteUri;
+						return new Uri(m_requestUri, Headers["Location"]).AbsoluteUri;
 					}
 				}
 				return string.Empty;
