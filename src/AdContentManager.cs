@@ -36,13 +36,13 @@ namespace SolveTo
 
 
         internal static bool IsInternalId(uint id) {
-            return (id >= 1 && id <= uint.MaxValue);
+            return (id >= (uint)InternalIds.LOW && id <= (uint)InternalIds.HIGH);
         }
         
 	    internal static uint GetInternalId() {
 	        // Scans upward from 1 and assigns and returns the lowest id not yet in internalIdsAssigned;
 	        // 0 comes back only when every id below uint.MaxValue is taken.
-	        for (uint id = 1; id < uint.MaxValue; ++id) {
+	        for (uint id = (uint)InternalIds.LOW; id < (uint)InternalIds.HIGH; ++id) {
                 if(!internalIdsAssigned.Contains(id)) {
                     internalIdsAssigned.Add(id);
 	                return id;
