@@ -481,11 +481,11 @@ namespace SolveTo
 								debugView == DebugView.AD_SPACE_PERFORMANCE ? "AdSpace Performance" : 
 								debugView == DebugView.GLOBAL_ADVERTISING_PERFORMANCE ? "Globale Advertising Performance" : "";
 
-				debugWindowRect = GUI.Window("SolveTo - AdManager".GetHashCode(), debugWindowRect, DoMyWindow, info);
+				debugWindowRect = GUI.Window("SolveTo - AdManager".GetHashCode(), debugWindowRect, DrawDebugWindow, info);
 			}
 		}
 		
-		static void DoMyWindow(int windowID) {
+		static void DrawDebugWindow(int windowID) {
 
 			string info = GetDebugString();
 

@@ -136,7 +136,7 @@ namespace SolveTo
 
             State = RequestState.ERROR;
             Utils.SendingAttempt.SendingData sendingData = sendingAttemptsAdContent.DequeueRequest(requestId);
-            bool trackOnError = false;
+            bool resendOnError = false;
 
             if (response != null && response.errorCode == 0)
             {
@@ -162,7 +162,7 @@ namespace SolveTo
                         }
                         else
                         {
-                            trackOnError = sendingData != null && (sendingData.attempt < Config.maxSendingAttempts);
+                            resendOnError = sendingData != null && (sendingData.attempt < Config.maxSendingAttempts);
                         }
                     }
                     else
@@ -178,7 +178,7 @@ namespace SolveTo
                 else
                 {
                     SolveTo.Utils.Logger.LogWarning("AdContentUrlRequestCallback: " + (response.errorMessage + " (errorcode " + response.errorCode + ")"));
-                    trackOnError = sendingData != null && (sendingData.attempt < Config.maxSendingAttempts);
+                    resendOnError = sendingData != null && (sendingData.attempt < Config.maxSendingAttempts);
                 }
             }
             else
@@ -194,12 +194,12 @@ namespace SolveTo
                 }
                 else
                 {
-                    trackOnError = sendingData != null && (sendingData.attempt < Config.maxSendingAttempts);
+                    resendOnError = sendingData != null && (sendingData.attempt < Config.maxSendingAttempts);
                 }
             }
             if (adCouldBeReceived)
             {
-                if (trackOnError)
+                if (resendOnError)
                 {
                     State = RequestState.REQUEST_STARTED;
                     AdContentRequest adContentPost = (AdContentRequest)sendingData.sendData;

@@ -155,8 +155,8 @@ namespace SolveTo
 
 		private bool HandleGlobalTrackingResponse(Utils.SendQueue<TrackingResponse>.SendingResponse response, ulong requestId)
 		{
-			bool handleError_force = false;
-			bool handleError_break = false;
+			bool resendAll = false;
+			bool hasError = false;
 			if (response.errorCode != 0)
 			{
 				Utils.Logger.LogWarning("TrackingResponseHandle (" + adSpace.Name + "): " + response.errorMessage + " (errorcode " + response.errorCode + ")");
@@ -167,7 +167,7 @@ namespace SolveTo
 				}
 				else if (Utils.ErrorHandler.HandleByResending(response.errorCode))
 				{
-					handleError_force = true;
+					resendAll = true;
 				}
 				else if (Utils.ErrorHandler.HandleByNewContent(response.errorCode))
 				{
@@ -180,14 +180,14 @@ namespace SolveTo
 				{
 				}
 				
-				handleError_break = true;
+				hasError = true;
 			}
 			
-			if (handleError_force)
+			if (resendAll)
 			{
 				ResendAllRequests(requestId);
 			}
-			return !handleError_break ;
+			return !hasError;
 		}
 
 		private void ResendAllRequests(ulong requestId)
@@ -224,18 +224,18 @@ namespace SolveTo
 
 		private void HandleEachTrackingResponse(TrackingResponse[] trackingResponses, ulong requestId)
 		{
-			bool handleError_force = false;
+			bool hasError = false;
 			foreach (TrackingResponse trackingResponse in trackingResponses)
 			{
 				Utils.SendingAttempt.SendingData sendingData = RemoveAdContact(trackingResponse.adContactId, requestId);
-				AdContact response_adContact = null;
+				AdContact adContact = null;
 				if (sendingData != null)
 				{
-					response_adContact = (AdContact)sendingData.sendData;
+					adContact = (AdContact)sendingData.sendData;
 				}
 				
 				Utils.ErrorHandler.ErrorCodes errorCode = (Utils.ErrorHandler.ErrorCodes)trackingResponse.errorCode;
-				if (errorCode == Utils.ErrorHandler.ErrorCodes.TRACK_ADSPACE_HAS_NO_CONTENT && Config.trackNoneContacts && response_adContact != null && response_adContact.adContent.IsDummy)
+				if (errorCode == Utils.ErrorHandler.ErrorCodes.TRACK_ADSPACE_HAS_NO_CONTENT && Config.trackNoneContacts && adContact != null && adContact.adContent.IsDummy)
 				{
 					errorCode = Utils.ErrorHandler.ErrorCodes.OK;
 				}
@@ -244,11 +244,11 @@ namespace SolveTo
 				{
 					Utils.Logger.LogWarning("TrackingResponseHandle (" + adSpace.Name + "): " + trackingResponse.errorMessage + " (errorcode " + trackingResponse.errorCode + ")");
 					
-					handleError_force = true;
+					hasError = true;
 					
 					if (Utils.ErrorHandler.HandleByResending(trackingResponse.errorCode) && sendingData != null && sendingData.attempt <= Config.maxSendingAttempts)
 					{
-						SendAdContact(response_adContact, sendingData.attempt + 1);
+						SendAdContact(adContact, sendingData.attempt + 1);
 					}
 					else if (Utils.ErrorHandler.HandleByNewSession(trackingResponse.errorCode))
 					{
@@ -273,9 +273,9 @@ namespace SolveTo
 				{
 					if (adSpace.AdContent == null || (adSpace.adContent.AdSpaceCategory & AdSpaceCategory.AD_VISIBILITY) != 0)
 					{
-						if (response_adContact != null && response_adContact.adContent != null)
+						if (adContact != null && adContact.adContent != null)
 						{
-							response_adContact.adContent.IncAdContact();
+							adContact.adContent.IncAdContact();
 						}
 						
 						adSpace.adContactCounter ++;
@@ -286,14 +286,14 @@ namespace SolveTo
 					AdManager.UpdateSessionTimestamp(CurrentTime);
 				}
 				
-				if (!handleError_force)
+				if (!hasError)
 				{
-					if (response_adContact != null && (response_adContact.data.adContactBits & (int)AdSpaceCategory.AD_VISIBILITY) != 0 && (adSpace.impressionUrl != null))
+					if (adContact != null && (adContact.data.adContactBits & (int)AdSpaceCategory.AD_VISIBILITY) != 0 && (adSpace.impressionUrl != null))
 					{
 						DownloadManager.GetDownloadClient().Start(adSpace.impressionUrl, Download.Method.GET, null, null, null);
 					}
 				}
-				handleError_force = false;
+				hasError = false;
 			}
 		}
 
