@@ -98,7 +98,6 @@ namespace SolveTo
         {
             if (State == DownloadState.READY)
             {
-                Vector2 dimensions = new Vector2(adContentResponse.width, adContentResponse.height);
                 string url = adSpace.DownloadUrl;
                 TextureFormat textureFormat = TextureFormat.RGBA32;
 
@@ -108,9 +107,9 @@ namespace SolveTo
                     State = DownloadState.DOWNLOAD_STARTED;
 
                     if (currentlyNoContent)
-                        lastUrl = AdContentManager.RequestDummyAdContent((int)AdSpaceCategory.AD_VISIBILITY, adContentResponse.bannerId, (AdFormat)adContentResponse.adFormatId, (int)dimensions.x, (int)dimensions.y, textureFormat, new RequestCallback(adSpace, new RequestDelegate(AdContentCallback)));
+                        lastUrl = AdContentManager.RequestDummyAdContent((int)AdSpaceCategory.AD_VISIBILITY, adContentResponse.bannerId, (AdFormat)adContentResponse.adFormatId, adContentResponse.width, adContentResponse.height, textureFormat, new RequestCallback(adSpace, new RequestDelegate(AdContentCallback)));
                     else
-                        AdContentManager.RequestAdContent(url, adContentResponse.bannerId, (AdSpaceCategory)adContentResponse.category, (AdFormat)adContentResponse.adFormatId, (int)dimensions.x, (int)dimensions.y, textureFormat, new RequestCallback(adSpace, new RequestDelegate(AdContentCallback)), adContentResponse.cacheable);
+                        AdContentManager.RequestAdContent(url, adContentResponse.bannerId, (AdSpaceCategory)adContentResponse.category, (AdFormat)adContentResponse.adFormatId, adContentResponse.width, adContentResponse.height, textureFormat, new RequestCallback(adSpace, new RequestDelegate(AdContentCallback)), adContentResponse.cacheable);
                 }
             }
         }
