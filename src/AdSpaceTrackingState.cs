@@ -208,7 +208,7 @@ namespace SolveTo
 		private Utils.SendingAttempt.SendingData RemoveAdContact(uint adContactId, ulong requestId)
 		{
 			Utils.SendingAttempt.SendingData sendingData = null;
-			for (int length = sendingAttemptsAdContact.Count(requestId), i = 0; i < length; length--)
+			for (int length = sendingAttemptsAdContact.Count(requestId); length > 0; length--)
 			{
 				sendingData = sendingAttemptsAdContact.DequeueRequest(requestId);
 				
